@@ -1,7 +1,6 @@
 using System;
 using System.Activities;
 using System.Resources;
-using System.Xaml;
 
 using Syncfusion.XlsIO;
 using Syncfusion.XlsIO.Implementation;

@@ -3,7 +3,6 @@ using System.Activities;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Resources;
-using System.Xaml;
 
 using Syncfusion.XlsIO;
 using Syncfusion.XlsIO.Implementation;

@@ -75,10 +75,15 @@ namespace CYVIVEX.Interface.Module.Excel
                         workbook.SaveAs(FullPath.Get(context));
                         result = true;
                     }
+                    else if (property.IsNew)
+                    {
+                        // A workbook created by ExcelScope has no file behind it, so it is saved
+                        // to the path given to ExcelScope.
+                        workbook.SaveAs(property.FullPath);
+                        result = true;
+                    }
                     else
                     {
-                        // A workbook created by ExcelScope has no file behind it, so in that case
-                        // a FullPath is needed.
                         workbook.Save();
                         result = true;
                     }

@@ -23,7 +23,7 @@ namespace CYVIVEX.Interface.Module.Excel
     [Export(typeof(ICyvivexPlugin))]
     [ExportMetadata("ID", "D9812F49-DC28-46D1-B80E-952A0C2BCB61")]
     [ExportMetadata("Type", typeof(GetExcelColumns))]
-    [ExportMetadata("Name", "GetExcelRows")]
+    [ExportMetadata("Name", "GetExcelColumns")]
     [ExportMetadata("Description", "WF Activity: Get Excel Range")]
     [ExportMetadata("Version", 1)]
     [ExportMetadata("Company", "Fentalin GmbH")]

@@ -24,7 +24,7 @@ namespace CYVIVEX.Interface.Module.Excel
     [Export(typeof(ICyvivexPlugin))]
     [ExportMetadata("ID", "B8C2B94A-8A89-4F15-9753-91E9EDF895EC")]
     [ExportMetadata("Type", typeof(SaveExcel))]
-    [ExportMetadata("Name", "GetExcelRange")]
+    [ExportMetadata("Name", "SaveExcel")]
     [ExportMetadata("Description", "WF Activity: Save Excel Workbook")]
     [ExportMetadata("Version", 1)]
     [ExportMetadata("Company", "Fentalin GmbH")]

@@ -186,8 +186,7 @@ namespace System.Activities
     public enum ArgumentDirection
     {
         In,
-        Out,
-        InOut
+        Out
     }
 
     public sealed class RuntimeArgument

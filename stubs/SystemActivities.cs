@@ -49,6 +49,7 @@ namespace System.Activities
             {
                 Result = new OutArgument<TResult>();
             }
+            Result.IsBound = true;
         }
     }
 
@@ -129,12 +130,19 @@ namespace System.Activities
         }
 
         /// <summary>
-        /// Binds the argument to the activity's property of the same name, creating an empty one
-        /// where the property is null.
+        /// Declares the argument. The activity's argument property can be used only when Bind ties it to
+        /// the declared argument.
         /// </summary>
         public void AddArgument(RuntimeArgument argument)
         {
-            Bind(activity.GetType().GetProperty(argument.Name));
+        }
+
+        public void Bind(Argument binding, RuntimeArgument argument)
+        {
+            if (binding != null)
+            {
+                binding.IsBound = true;
+            }
         }
 
         public void AddValidationError(string message)
@@ -167,19 +175,20 @@ namespace System.Activities
                 }
                 else if (typeof(Argument).IsAssignableFrom(property.PropertyType))
                 {
-                    Bind(property);
+                    BindProperty(property);
                 }
             }
             Children = children;
             Variables = variables;
         }
 
-        private void Bind(PropertyInfo property)
+        private void BindProperty(PropertyInfo property)
         {
-            if (property != null && property.GetValue(activity) == null)
+            if (property.GetValue(activity) == null)
             {
                 property.SetValue(activity, Activator.CreateInstance(property.PropertyType));
             }
+            ((Argument)property.GetValue(activity)).IsBound = true;
         }
     }
 
@@ -193,14 +202,23 @@ namespace System.Activities
     {
         public RuntimeArgument(string name, Type argumentType, ArgumentDirection direction)
         {
-            Name = name;
         }
-
-        internal string Name { get; private set; }
     }
 
     public abstract class Argument
     {
+        /// <summary>
+        /// Whether the argument is bound to an argument that its activity declares; only then can it be used.
+        /// </summary>
+        internal bool IsBound { get; set; }
+
+        internal void ThrowIfNotBound(Type type)
+        {
+            if (!IsBound)
+            {
+                throw new InvalidOperationException("The argument of type '" + type + "' cannot be used: its activity does not bind it to a declared argument.");
+            }
+        }
     }
 
     public sealed class InArgument<T> : Argument
@@ -229,6 +247,7 @@ namespace System.Activities
 
         public T Get(ActivityContext context)
         {
+            ThrowIfNotBound(typeof(T));
             return expression(context);
         }
     }
@@ -252,11 +271,13 @@ namespace System.Activities
 
         public T Get(ActivityContext context)
         {
+            ThrowIfNotBound(typeof(T));
             return location.Get(context);
         }
 
         public void Set(ActivityContext context, T value)
         {
+            ThrowIfNotBound(typeof(T));
             location.Set(context, value);
         }
     }

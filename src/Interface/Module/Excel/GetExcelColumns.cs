@@ -65,7 +65,9 @@ namespace CYVIVEX.Interface.Module.Excel
 
             // Columns has to be declared explicitly, because this override does not call
             // base.CacheMetadata.
-            metadata.AddArgument(new RuntimeArgument("Columns", typeof(IRange[]), ArgumentDirection.Out));
+            RuntimeArgument columnsArgument = new RuntimeArgument("Columns", typeof(IRange[]), ArgumentDirection.Out);
+            metadata.Bind(Columns, columnsArgument);
+            metadata.AddArgument(columnsArgument);
         }
 
         protected override void Execute(NativeActivityContext context)

@@ -70,8 +70,12 @@ namespace CYVIVEX.Interface.Module.Excel
             }
 
             // Both arguments are declared by hand because base.CacheMetadata is not called.
-            metadata.AddArgument(new RuntimeArgument("RangeIndex", typeof(string), ArgumentDirection.In));
-            metadata.AddArgument(new RuntimeArgument("Range", typeof(IRange), ArgumentDirection.Out));
+            RuntimeArgument rangeIndexArgument = new RuntimeArgument("RangeIndex", typeof(string), ArgumentDirection.In);
+            metadata.Bind(RangeIndex, rangeIndexArgument);
+            metadata.AddArgument(rangeIndexArgument);
+            RuntimeArgument rangeArgument = new RuntimeArgument("Range", typeof(IRange), ArgumentDirection.Out);
+            metadata.Bind(Range, rangeArgument);
+            metadata.AddArgument(rangeArgument);
         }
 
         protected override void Execute(NativeActivityContext context)

@@ -62,7 +62,9 @@ namespace CYVIVEX.Interface.Module.Excel
 
             // Rows has to be declared explicitly, because this override does not call
             // base.CacheMetadata.
-            metadata.AddArgument(new RuntimeArgument("Rows", typeof(IRange[]), ArgumentDirection.Out));
+            RuntimeArgument rowsArgument = new RuntimeArgument("Rows", typeof(IRange[]), ArgumentDirection.Out);
+            metadata.Bind(Rows, rowsArgument);
+            metadata.AddArgument(rowsArgument);
         }
 
         protected override void Execute(NativeActivityContext context)

@@ -54,7 +54,9 @@ namespace CYVIVEX.Interface.Module.Excel
             }
 
             // Declared by hand because base.CacheMetadata is not called.
-            metadata.AddArgument(new RuntimeArgument("FullPath", typeof(string), ArgumentDirection.In));
+            RuntimeArgument fullPathArgument = new RuntimeArgument("FullPath", typeof(string), ArgumentDirection.In);
+            metadata.Bind(FullPath, fullPathArgument);
+            metadata.AddArgument(fullPathArgument);
         }
 
         protected override void Execute(NativeActivityContext context)

@@ -80,6 +80,26 @@ namespace CYVIVEX.Interface.Module.Excel.Tests
 
             Assert.True(WorkflowInvoker.Invoke(scope));
             Assert.Equal(new[] { path, "second" }, seen);
+
+            File.Delete(path);
+            Assert.False(WorkflowInvoker.Invoke(scope));
+        }
+
+        [Fact]
+        public void ExcelScope_RunAgainDuringARun_LeavesEachRunItsOwnEngine()
+        {
+            int runs = 0;
+            ExcelScope scope = null;
+            scope = Scope(Workbook(), false, Read(context =>
+            {
+                if (++runs == 1)
+                {
+                    Assert.True(WorkflowInvoker.Invoke(scope));
+                }
+            }));
+
+            Assert.True(WorkflowInvoker.Invoke(scope));
+            Assert.Equal(2, runs);
         }
 
         [Theory]

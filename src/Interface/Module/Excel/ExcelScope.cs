@@ -34,11 +34,10 @@ namespace CYVIVEX.Interface.Module.Excel
     {
         #region Internal Data
         /// <summary>
-        /// This is kept on the activity instance, not in workflow variables. It is disposed in
-        /// OnChildCompleted after the last child has finished.
+        /// This is kept in a workflow variable, so that each run has its own. It is disposed in
+        /// OnChildCompleted after the last child has finished, or in Execute when no child runs.
         /// </summary>
-        private ExcelEngine _excelEngine;
-        private IWorkbook _workbook;
+        private Variable<ExcelEngine> _excelEngine = new Variable<ExcelEngine>();
         #endregion
 
         #region Public Properties
@@ -85,8 +84,10 @@ namespace CYVIVEX.Interface.Module.Excel
             bool isNew = false;
 
             // Create the excel engine
-            _excelEngine = new ExcelEngine();
-            IApplication application = _excelEngine.Excel;
+            ExcelEngine excelEngine = new ExcelEngine();
+            _excelEngine.Set(context, excelEngine);
+            IWorkbook workbook = null;
+            IApplication application = excelEngine.Excel;
             application.DefaultVersion = ExcelVersion;
 
             // Try to open excel workbook...
@@ -97,27 +98,27 @@ namespace CYVIVEX.Interface.Module.Excel
             {
                 if (System.IO.File.Exists(fullname))
                 {
-                    _workbook = application.Workbooks.Open(fullname);
+                    workbook = application.Workbooks.Open(fullname);
                 }
                 else if (CreateIfNotExists.Get(context))
                 {
                     isNew = true;
                     // A created workbook is held in memory only. SaveExcel has to write it to
                     // disk.
-                    _workbook = application.Workbooks.Create();
+                    workbook = application.Workbooks.Create();
                 }
             }
             
             // In case we have a workbook we push it onto the context stack...
-            if (_workbook != null)
+            if (workbook != null)
             {
                 result = true;
                 // Child activities look the workbook up by name through this property. Its full
                 // path is kept so that Save can later use it.
-                context.Properties.Add(ExcelWorkbookProperty.Name, new ExcelWorkbookProperty(_workbook, isNew, fullname));
+                context.Properties.Add(ExcelWorkbookProperty.Name, new ExcelWorkbookProperty(workbook, isNew, fullname));
                 
                 // Also save the workflow instance data persistently for the workbook to be accessible within child activities...
-                Workbook.Set(context, _workbook);
+                Workbook.Set(context, workbook);
 
                 if (Activities.Count > 0)
                 {
@@ -125,6 +126,11 @@ namespace CYVIVEX.Interface.Module.Excel
                     // following children in turn.
                     context.ScheduleActivity(Activities[0], OnChildCompleted);
                 }
+            }
+
+            if (!result || Activities.Count == 0)
+            {
+                excelEngine.Dispose();
             }
 
             Result.Set(context, result);
@@ -135,6 +141,7 @@ namespace CYVIVEX.Interface.Module.Excel
             metadata.SetChildrenCollection(this.Activities);
             metadata.SetVariablesCollection(this.Variables);
             metadata.AddImplementationVariable(this.current);
+            metadata.AddImplementationVariable(this._excelEngine);
             base.CacheMetadata(metadata);
         }
 
@@ -151,10 +158,9 @@ namespace CYVIVEX.Interface.Module.Excel
                 return;
             }
 
-            // This runs only after the last child has finished, so a scope with no children never
-            // disposes its engine.
-            _excelEngine.Dispose();
-            _excelEngine = null;
+            // This runs only after the last child has finished.
+            _excelEngine.Get(context).Dispose();
+            _excelEngine.Set(context, null);
         }
 
         protected override bool CanInduceIdle

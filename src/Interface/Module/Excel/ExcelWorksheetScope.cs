@@ -87,10 +87,11 @@ namespace CYVIVEX.Interface.Module.Excel
 
             // A workbook property exists only when this activity runs inside an ExcelScope.
             // Without one, Result is set to false.
-            _workbookProp = context.Properties.Find(ExcelWorkbookProperty.Name) as ExcelWorkbookProperty;
-            if (_workbookProp != null)
+            ExcelWorkbookProperty workbookProp = context.Properties.Find(ExcelWorkbookProperty.Name) as ExcelWorkbookProperty;
+            _workbookProp = workbookProp;
+            if (workbookProp != null)
             {
-                IWorkbook workbook = _workbookProp.Workbook;
+                IWorkbook workbook = workbookProp.Workbook;
 
                 // Try to get worksheet...
                 string name = WorksheetName.Get(context);

@@ -74,12 +74,13 @@ namespace CYVIVEX.Interface.Module.Excel
         {
             // Get worksheet...
             bool result = false;
-            _worksheetProp = context.Properties.Find(ExcelWorksheetProperty.Name) as ExcelWorksheetProperty;
+            ExcelWorksheetProperty worksheetProp = context.Properties.Find(ExcelWorksheetProperty.Name) as ExcelWorksheetProperty;
+            _worksheetProp = worksheetProp;
             
-            if (_worksheetProp != null)
+            if (worksheetProp != null)
             {
                 // Returns the columns of the worksheet's used range, as Syncfusion defines it.
-                IRange[] columns = _worksheetProp.Worksheet.Columns;
+                IRange[] columns = worksheetProp.Worksheet.Columns;
                 Columns.Set(context, columns);
 
                 result = true;

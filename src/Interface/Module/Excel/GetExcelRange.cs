@@ -82,11 +82,12 @@ namespace CYVIVEX.Interface.Module.Excel
         {
             // Get worksheet...
             bool result = false;
-            _worksheetProp = context.Properties.Find(ExcelWorksheetProperty.Name) as ExcelWorksheetProperty;
+            ExcelWorksheetProperty worksheetProp = context.Properties.Find(ExcelWorksheetProperty.Name) as ExcelWorksheetProperty;
+            _worksheetProp = worksheetProp;
             
-            if (_worksheetProp != null)
+            if (worksheetProp != null)
             {
-                IWorksheet worksheet = _worksheetProp.Worksheet;
+                IWorksheet worksheet = worksheetProp.Worksheet;
 
                 // Try to get range...
                 string rangeIndex = RangeIndex.Get(context);

@@ -71,12 +71,13 @@ namespace CYVIVEX.Interface.Module.Excel
         {
             // Get worksheet...
             bool result = false;
-            _worksheetProp = context.Properties.Find(ExcelWorksheetProperty.Name) as ExcelWorksheetProperty;
+            ExcelWorksheetProperty worksheetProp = context.Properties.Find(ExcelWorksheetProperty.Name) as ExcelWorksheetProperty;
+            _worksheetProp = worksheetProp;
 
-            if (_worksheetProp != null)
+            if (worksheetProp != null)
             {
                 // Returns the rows of the worksheet's used range, as Syncfusion defines it.
-                IRange[] rows = _worksheetProp.Worksheet.Rows;
+                IRange[] rows = worksheetProp.Worksheet.Rows;
                 Rows.Set(context, rows);
 
                 result = true;

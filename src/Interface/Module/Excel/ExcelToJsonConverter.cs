@@ -70,7 +70,7 @@ namespace CYVIVEX.Interface.Module.Excel
         {
             try
             {
-                using (var fileStream = new FileStream(this.m_excelFile.FullName, FileMode.Open))
+                using (var fileStream = new FileStream(this.m_excelFile.FullName, FileMode.Open, FileAccess.Read))
                 using (var excelEngine = new ExcelEngine())
                 {
                     excelEngine.Excel.DefaultVersion = m_excelVersion;
@@ -128,7 +128,7 @@ namespace CYVIVEX.Interface.Module.Excel
                         }
 
                         var header = new JObject();
-                        header["ExcelFilePath"] = (JToken)worksheet.Workbook.FullFileName;
+                        header["ExcelFilePath"] = (JToken)this.m_excelFile.FullName;
                         header["Worksheet"] = (JToken)worksheet.Name;
                         header["Data"] = (JToken)jsonRecords;
 

@@ -188,7 +188,7 @@ namespace System.Activities
             {
                 property.SetValue(activity, Activator.CreateInstance(property.PropertyType));
             }
-            ((Argument)property.GetValue(activity)).IsBound = true;
+            Bind((Argument)property.GetValue(activity), null);
         }
     }
 

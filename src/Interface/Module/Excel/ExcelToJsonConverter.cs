@@ -128,9 +128,9 @@ namespace CYVIVEX.Interface.Module.Excel
                         }
 
                         var header = new JObject();
-                        header["ExcelFilePath"] = (JToken)this.m_excelFile.FullName;
-                        header["Worksheet"] = (JToken)worksheet.Name;
-                        header["Data"] = (JToken)jsonRecords;
+                        header["ExcelFilePath"] = this.m_excelFile.FullName;
+                        header["Worksheet"] = worksheet.Name;
+                        header["Data"] = jsonRecords;
 
                         return header;
 
